@@ -1,0 +1,9 @@
+namespace Gartetix.GartetixX.Log
+{
+  public enum ErrorLogLevel
+  {
+    Debug,
+    Friend,
+    Error
+  }
+}
