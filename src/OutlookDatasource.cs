@@ -60,8 +60,8 @@ namespace Gartetix.GartetixX.Sync
 
     /// <summary>
     /// Write side of the ContactItem mapping; unknown names are ignored. Date and boolean cases
-    /// parse the text with DateTime.Parse or Boolean.Parse, so text that does not parse throws
-    /// FormatException out of this method. Country names are turned into upper-case two-letter
+    /// parse the text with DateTime.Parse in the invariant culture or Boolean.Parse, so text that
+    /// does not parse throws FormatException out of this method. Country names are turned into upper-case two-letter
     /// codes before storing.
     /// </summary>
     private static void SetOutlookContactItemPropertyByName(string aPropertyName, string aValue, ref ContactItem aContact)
@@ -73,11 +73,11 @@ namespace Gartetix.GartetixX.Sync
       switch (aPropertyName.ToLower())
       {
         case "account"                         : aContact.Account                     = aValue; break;
-        case "anniversary"                     : aContact.Anniversary                 = DateTime.Parse(aValue); break;
+        case "anniversary"                     : aContact.Anniversary                 = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
         case "assistantname"                   : aContact.AssistantName               = aValue; break;
         case "assistanttelephonenumber"        : aContact.AssistantTelephoneNumber    = aValue; break;
         case "billinginformation"              : aContact.BillingInformation          = aValue; break;
-        case "birthday"                        : aContact.Birthday                    = DateTime.Parse(aValue); break;
+        case "birthday"                        : aContact.Birthday                    = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
         case "body"                            : aContact.Body                        = aValue; break;
         case "business2telephonenumber"        : aContact.Business2TelephoneNumber    = aValue; break;
         case "businessaddress"                 : aContact.BusinessAddress             = aValue; break;
@@ -114,12 +114,14 @@ namespace Gartetix.GartetixX.Sync
         case "firstname"                       : aContact.FirstName                   = aValue; break;
         case "ftpsite"                         : aContact.FTPSite                     = aValue; break;
         case "fullname"                        : aContact.FullName                    = aValue; break;
-        // Matching ignores case. Anything other than "female" or "male", including "f" and "m",
-        // clears the gender to unspecified.
+        // Matching ignores case. Anything other than "female", "f", "male" or "m" clears the gender
+        // to unspecified.
         case "gender"                          :
           switch (aValue.ToLower())
           {
+            case "f":
             case "female": aContact.Gender = OlGender.olFemale; break;
+            case "m":
             case "male": aContact.Gender = OlGender.olMale; break;
             default: aContact.Gender = OlGender.olUnspecified; break;
           }
@@ -190,17 +192,17 @@ namespace Gartetix.GartetixX.Sync
         case "reminderplaysound"               : aContact.ReminderPlaySound           = Boolean.Parse(aValue); break;
         case "reminderset"                     : aContact.ReminderSet                 = Boolean.Parse(aValue); break;
         case "remindersoundfile"               : aContact.ReminderSoundFile           = aValue; break;
-        case "remindertime"                    : aContact.ReminderTime                = DateTime.Parse(aValue); break;
+        case "remindertime"                    : aContact.ReminderTime                = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
         case "spouse"                          : aContact.Spouse                      = aValue; break;
         case "subject"                         : aContact.Subject                     = aValue; break;
         case "suffix"                          : aContact.Suffix                      = aValue; break;
-        case "taskcompleteddate"               : aContact.TaskCompletedDate           = DateTime.Parse(aValue); break;
-        case "taskduedate"                     : aContact.TaskDueDate                 = DateTime.Parse(aValue); break;
-        case "taskstartdate"                   : aContact.TaskStartDate               = DateTime.Parse(aValue); break;
+        case "taskcompleteddate"               : aContact.TaskCompletedDate           = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
+        case "taskduedate"                     : aContact.TaskDueDate                 = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
+        case "taskstartdate"                   : aContact.TaskStartDate               = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
         case "tasksubject"                     : aContact.TaskSubject                 = aValue; break;
         case "telexnumber"                     : aContact.TelexNumber                 = aValue; break;
         case "title"                           : aContact.Title                       = aValue; break;
-        case "todotaskordinal"                 : aContact.ToDoTaskOrdinal             = DateTime.Parse(aValue); break;
+        case "todotaskordinal"                 : aContact.ToDoTaskOrdinal             = DateTime.Parse(aValue, CultureInfo.InvariantCulture); break;
         case "ttytddtelephonenumber"           : aContact.TTYTDDTelephoneNumber       = aValue; break;
         case "unread"                          : aContact.UnRead                      = Boolean.Parse(aValue); break;
         case "user1"                           : aContact.User1                       = aValue; break;
@@ -383,8 +385,7 @@ namespace Gartetix.GartetixX.Sync
         case "firstname"                       : return aContact.FirstName;
         case "ftpsite"                         : return aContact.FTPSite;
         case "fullname"                        : return aContact.FullName;
-        // Gives "f" or "m". The setter only recognises "female" and "male", so these values
-        // written back become olUnspecified.
+        // Gives "f" or "m", which the setter maps back to olFemale and olMale.
         case "gender"                          :
           switch (aContact.Gender)
           {
@@ -617,9 +618,8 @@ namespace Gartetix.GartetixX.Sync
     }
 
     /// <summary>
-    /// The icon is extracted once and cached. The App Paths "Path" value is joined with
-    /// "Outlook.exe" without a separator, so it only points at the file when that value ends in a
-    /// backslash.
+    /// The icon is extracted once and cached, from Outlook.exe in the folder that the App Paths
+    /// "Path" value names.
     /// </summary>
     public override Icon? GetProgramIcon()
     {
@@ -629,7 +629,7 @@ namespace Gartetix.GartetixX.Sync
         RegistryKey? lOutlookRegKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\Currentversion\\App paths\\OUTLOOK.EXE");
         if (lOutlookRegKey != null)
         {
-          string? lPath = lOutlookRegKey.GetValue("Path") + "Outlook.exe";
+          string? lPath = Path.Combine((string)lOutlookRegKey.GetValue("Path", ""), "Outlook.exe");
           _programIcon = Icon.ExtractAssociatedIcon(lPath);
         }
       }
@@ -1040,9 +1040,9 @@ namespace Gartetix.GartetixX.Sync
               }
               else if (_addressbookType ==  OutlookDatasource.AddressbookType.atGlobalExchange)
               {
-                // The Exchange path counts from 1 and reports (lProgress + 1) * 96. Example: lMax
-                // = 50, the first entry reports 192 of 5000, which is 3.84 %.
-                int lProgress = 1;
+                // The Exchange path counts from 0 and reports (lProgress + 1) * 96. Example: lMax
+                // = 50, the first entry reports 96 of 5000, which is 1.92 %.
+                int lProgress = 0;
                 lMax = lList.AddressEntries.Count;
                 foreach (AddressEntry lCurrentEntry in lList.AddressEntries)
                 {
