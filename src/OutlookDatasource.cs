@@ -61,8 +61,8 @@ namespace Gartetix.GartetixX.Sync
     /// <summary>
     /// Write side of the ContactItem mapping; unknown names are ignored. Date and boolean cases
     /// parse the text with DateTime.Parse in the invariant culture or Boolean.Parse, so text that
-    /// does not parse throws FormatException out of this method. Country names are turned into upper-case two-letter
-    /// codes before storing.
+    /// does not parse throws FormatException out of this method. Country names are turned into
+    /// upper-case two-letter codes before storing.
     /// </summary>
     private static void SetOutlookContactItemPropertyByName(string aPropertyName, string aValue, ref ContactItem aContact)
     {
