@@ -28,13 +28,14 @@ namespace Gartetix.GartetixX.Sync
         return 1;
       }
 
+      bool lSinglePersonCompanies = aArgs.Contains("--single-person-companies");
       lDatasource.OpenDataConnection();
       foreach (Account lAccount in lDatasource.GetDefaultProfile().GetAccounts())
       {
         Console.WriteLine("Account: " + lAccount.Name);
         foreach (OutlookDatasource.OutlookAddressbook lBook in lAccount.Addressbooks)
         {
-          lBook.HandleSinglePersonCompany = aArgs.Contains("--single-person-companies");
+          lBook.HandleSinglePersonCompany = lSinglePersonCompanies;
           lBook.ProgressEvent += (aPosition, aMaximum) => Console.Error.WriteLine(aPosition * 100 / aMaximum + " %");
           Console.WriteLine("Addressbook: " + lBook.DisplayName);
           foreach (Company lCompany in lBook.Companies.Values)
