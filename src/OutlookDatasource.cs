@@ -630,6 +630,7 @@ namespace Gartetix.GartetixX.Sync
         if (lOutlookRegKey != null)
         {
           string? lPath = Path.Combine((string)lOutlookRegKey.GetValue("Path", ""), "Outlook.exe");
+          lOutlookRegKey.Close();
           _programIcon = Icon.ExtractAssociatedIcon(lPath);
         }
       }
@@ -917,8 +918,7 @@ namespace Gartetix.GartetixX.Sync
           CountOfDistributorsInAddressbook = 0;
           CountOfUnknownElementsInAddressbook = 0;
 
-          // Set before reading, so a failure part-way leaves a partial result that is not read
-          // again on the next call rather than being retried.
+          // Set before reading; a failure part-way clears it again, so the next call reads anew.
           _alreadyLoaded = true;
 
           // These two lists run in parallel: index i in both comes from the same Outlook item. The
@@ -1182,9 +1182,11 @@ namespace Gartetix.GartetixX.Sync
         }
         catch (Exception lException)
         {
-          // Any COM or lookup error ends the read quietly with whatever was collected so far.
-          // _alreadyLoaded stays true.
+          // Any COM or lookup error ends the read with whatever was collected so far, reports it
+          // and leaves the book to be read again.
           ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, this, "Error while reading outlook data", lException);
+          _alreadyLoaded = false;
+          ParentAccount.ParentDatasource.DoErrorEvent("Fehler beim Laden der Addressb\xFCcher. M\xF6glicherweise besteht ein Verbindungsproblem!");
         }
       }
     }
@@ -1239,7 +1241,7 @@ namespace Gartetix.GartetixX.Sync
           catch (Exception lException)
           {
             ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, this, "Error connecting to outlook", lException);
-            return;
+            throw;
           }
 
           ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Run through all subfolders to find the correct one", null);
@@ -1302,7 +1304,8 @@ namespace Gartetix.GartetixX.Sync
             }
             catch (COMException lException)
             {
-              Console.WriteLine(lException.Message);
+              ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, this, "Error while saving to outlook", lException);
+              throw;
             }
             Marshal.ReleaseComObject(lSubFolder);
           }
@@ -1369,7 +1372,7 @@ namespace Gartetix.GartetixX.Sync
           catch (Exception lException)
           {
             ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, this, "Error connecting to outlook", lException);
-            return;
+            throw;
           }
 
           ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Run through all subfolders to find the correct one", null);
@@ -1427,7 +1430,8 @@ namespace Gartetix.GartetixX.Sync
             }
             catch (COMException lException)
             {
-              Console.WriteLine(lException.Message);
+              ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, this, "Error while saving to outlook", lException);
+              throw;
             }
             Marshal.ReleaseComObject(lSubFolder);
           }

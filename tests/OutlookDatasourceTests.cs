@@ -90,11 +90,14 @@ namespace Gartetix.GartetixX.Tests
     }
 
     [Fact]
-    public void ReadingALocalBookWithoutOutlookGivesNoData()
+    public void ReadingALocalBookWithoutOutlookGivesNoDataAndReportsEachTry()
     {
+      int lErrors = 0;
+      _datasource.ErrorEvent += aMessage => lErrors++;
       OutlookDatasource.OutlookAddressbook lBook = new OutlookDatasource.OutlookAddressbook(_account, "Contacts", "Local_Contacts", "store", "folder");
       Assert.Empty(lBook.Companies);
       Assert.Empty(lBook.Contacts);
+      Assert.Equal(2, lErrors);
     }
 
     [Fact]
@@ -104,9 +107,8 @@ namespace Gartetix.GartetixX.Tests
       Assert.Throws<NotSupportedException>(() => lGlobal.NewContact(lGlobal.NewCompany()).Save());
 
       OutlookDatasource.OutlookAddressbook lLocal = new OutlookDatasource.OutlookAddressbook(_account, "Contacts", "Local_Contacts", "store", "folder");
-      Contact lContact = lLocal.NewContact(lLocal.NewCompany());
-      lContact.Save();
-      Assert.Equal("", lContact.Id);
+      Assert.ThrowsAny<Exception>(() => lLocal.NewCompany().Save());
+      Assert.ThrowsAny<Exception>(() => lLocal.NewContact(lLocal.NewCompany()).Save());
     }
 
     [Fact]
