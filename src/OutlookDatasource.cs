@@ -971,15 +971,15 @@ namespace Gartetix.GartetixX.Sync
 
               ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Contacts folder found", null);
 
-              Items lltems = lSubFolder.Items;
-              lMax = lltems.Count;
+              Items lItems = lSubFolder.Items;
+              lMax = lItems.Count;
               ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Run through all contacts: " + lMax, null);
 
               for (int lCount = 0; lCount < lMax; lCount++)
               {
                 // Outlook collections are 1-based, hence lCount + 1. Items that are not contacts,
                 // such as distribution lists, are released and skipped.
-                object lCurrentItem = lltems[lCount + 1];
+                object lCurrentItem = lItems[lCount + 1];
 
                 if (lCurrentItem is ContactItem lContactItem)
                 {
@@ -1018,13 +1018,13 @@ namespace Gartetix.GartetixX.Sync
               ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Contacts folder found", null);
               if (_addressbookType ==  OutlookDatasource.AddressbookType.atGlobalOutlook)
               {
-                Items lltems = lList.GetContactsFolder().Items;
-                lMax = lltems.Count;
+                Items lItems = lList.GetContactsFolder().Items;
+                lMax = lItems.Count;
                 ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Run through all contacts: " + lMax, null);
 
                 for (int lCount = 0; lCount < lMax; lCount++)
                 {
-                  object lCurrentItem = lltems[lCount + 1];
+                  object lCurrentItem = lItems[lCount + 1];
 
                   if (lCurrentItem is ContactItem lContactItem)
                   {
