@@ -233,8 +233,7 @@ namespace Gartetix.GartetixX.Sync
         Recipient lRecipient = lOutlook.Session.CreateRecipient(aEmailFieldId);
         lRecipient.Resolve();
 
-        ExchangeUser lExchangeOwner = (ExchangeUser)lRecipient.AddressEntry.GetExchangeUser();
-        return lExchangeOwner.PrimarySmtpAddress;
+        return lRecipient.AddressEntry.GetExchangeUser().PrimarySmtpAddress;
       }
       catch {}
       return "";
@@ -542,8 +541,7 @@ namespace Gartetix.GartetixX.Sync
     {
       try
       {
-        Version lLocal = new Version(GetVersionString());
-        return lLocal.Major;
+        return new Version(GetVersionString()).Major;
       }
       catch (Exception)
       {
@@ -1052,7 +1050,7 @@ namespace Gartetix.GartetixX.Sync
                   {
                     //https://msdn.microsoft.com/en-us/library/bb176601.aspx
                     //https://msdn.microsoft.com/en-us/library/ff861398.aspx
-                    ExchangeUser lContact = (ExchangeUser)lCurrentEntry.GetExchangeUser();
+                    ExchangeUser lContact = lCurrentEntry.GetExchangeUser();
                     ErrorLogger.StaticLogger.Log(ErrorLogLevel.Debug, this, "Caching exchange company and contact: " + lContact.CompanyName + ", " + lContact.Name + " (" + lContact.ID + ")", null);
                     OutlookCompany newCompany = new OutlookCompany(this, lContact);
                     OutlookContact newContact = new OutlookContact(this, null, lContact);
